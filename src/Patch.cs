@@ -4,6 +4,9 @@ using System.Collections.Generic;
 
 namespace TensorVSTrianglePatches
 {
+    enum type { TENSOR, SQUARE = TENSOR, TRIANGLE }
+    enum placement { LEFT, RIGHT }
+
     class Patch
     {
         #region Data
