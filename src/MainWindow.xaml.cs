@@ -267,8 +267,10 @@ namespace TensorVSTrianglePatches
                         List<Vector3> line = new List<Vector3>();
                         if (_ActivePoint == nDeg + 1)
                         {
+                            // At degree 1 the row holds one point, and the weight (nDeg - 1) / nDeg
+                            // of the second one is 0.
                             line.Add(Patches[_ActivePatch].ControlNet.Coordinates[Patches[_ActivePatch].ParallelEdge[0]]);
-                            line.Add((nDeg - 1.0f) / nDeg * Patches[_ActivePatch].ControlNet.Coordinates[Patches[_ActivePatch].ParallelEdge[1]] + 1.0f / nDeg * Patches[_ActivePatch].ControlNet.Coordinates[Patches[_ActivePatch].ParallelEdge[0]]);
+                            line.Add((nDeg - 1.0f) / nDeg * Patches[_ActivePatch].ControlNet.Coordinates[Patches[_ActivePatch].ParallelEdge[Math.Min(1, nDeg - 1)]] + 1.0f / nDeg * Patches[_ActivePatch].ControlNet.Coordinates[Patches[_ActivePatch].ParallelEdge[0]]);
                         }
                         else if (_ActivePoint == 2 * nDeg)
                         {
@@ -525,7 +527,7 @@ namespace TensorVSTrianglePatches
             float[] lightAmbient = { 0.3f, 0.3f, 0.3f, 1.0f };
             float[] lightDiffuse = { 0.4f, 0.4f, 0.4f, 0.0f };
             float[] lightSpecular = { 0.5f, 0.5f, 0.5f, 1.0f };
-            float[] lightPosition = { 10, 10, 200 };
+            float[] lightPosition = { 10, 10, 200, 1 };
             //-------------------------------
 
 
@@ -728,8 +730,8 @@ namespace TensorVSTrianglePatches
         private void Window_KeyDown(object sender, System.Windows.Input.KeyEventArgs e)
         {
             // Turning X mode on saves the current orbit and snaps to a fixed view, and turning it
-            // off restores the saved orbit. Switching straight from Y to X overwrites the saved
-            // orbit with the Y view's values.
+            // off restores the saved orbit. Switching straight between X and Y keeps the orbit
+            // saved before the first of them.
             if (e.Key == System.Windows.Input.Key.X)
             {
                 if (IsX)
@@ -746,13 +748,15 @@ namespace TensorVSTrianglePatches
                 }
                 else
                 {
+                    if (!IsY)
+                    {
+                        prevPhi = Phi;
+                        prevTheta = Theta;
+                        prevDist = Dist;
+                    }
                     IsX = true;
                     IsY = false;
                     IsZ = false;
-
-                    prevPhi = Phi;
-                    prevTheta = Theta;
-                    prevDist = Dist;
 
                     Phi = 1.57;
                     Theta = 1.24;
@@ -787,14 +791,15 @@ namespace TensorVSTrianglePatches
                 }
                 else
                 {
+                    if (!IsX)
+                    {
+                        prevPhi = Phi;
+                        prevTheta = Theta;
+                        prevDist = Dist;
+                    }
                     IsY = true;
                     IsX = false;
                     IsZ = false;
-
-
-                    prevPhi = Phi;
-                    prevTheta = Theta;
-                    prevDist = Dist;
 
                     Phi = 0;
                     Theta = 1.3;

@@ -208,7 +208,7 @@ namespace TensorVSTrianglePatches
                 {
                     for (int mUIndex = 0; mUIndex <= NumberOfSamples; mUIndex++)
                     {
-                        Vector3 NewPoint = BilinearCasteljau((float)eVIndex / (float)NumberOfSamples, (float)mUIndex / (float)NumberOfSamples, Degree, Degree, ControlNet.Coordinates);
+                        Vector3 NewPoint = BilinearCasteljau((float)mUIndex / (float)NumberOfSamples, (float)eVIndex / (float)NumberOfSamples, Degree, Degree, ControlNet.Coordinates);
                         Sampling.Coordinates.Add(NewPoint);
                     }
                 }

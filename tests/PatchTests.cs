@@ -67,16 +67,16 @@ namespace TensorVSTrianglePatches.Tests
             patch.RecomputePatch();
 
             Assert.Equal((Samples + 1) * (Samples + 1), patch.Sampling.Coordinates.Count);
-            // Every sample, corners included. RecomputePatch passes row/Samples as paramU, which
-            // BilinearCasteljau blends along a row of the net, and column/Samples as paramV,
-            // blended across rows.
+            // Every sample, corners included, in the constructor's layout that Sampling.Indices
+            // walks: sample (row, column) is weighted like net point (row, column), along a row
+            // of the net by column/Samples and across rows by row/Samples.
             for (int row = 0; row <= Samples; row++)
                 for (int column = 0; column <= Samples; column++)
                 {
                     Vector3 expected = Vector3.Zero;
                     for (int i = 0; i <= n; i++)
                         for (int j = 0; j <= n; j++)
-                            expected += (float)(Bernstein(n, i, (double)column / Samples) * Bernstein(n, j, (double)row / Samples)) * patch.ControlNet.Coordinates[i * (n + 1) + j];
+                            expected += (float)(Bernstein(n, i, (double)row / Samples) * Bernstein(n, j, (double)column / Samples)) * patch.ControlNet.Coordinates[i * (n + 1) + j];
                     AssertNear(expected, patch.Sampling.Coordinates[row * (Samples + 1) + column]);
                 }
 
