@@ -185,7 +185,7 @@ namespace TensorVSTrianglePatches
                         // Sets the tensor patch's neighbour so that its derivative across the edge
                         // is the negative of the triangle's. For an interior edge index k:
                         // tensorRow[k] = edge[k] - (nDeg+1)/nDeg · (triangleBlend - edge[k]).
-                        Patches[OtherPatch].ControlNet.Coordinates[Patches[OtherPatch].ParallelEdge[_ActivePoint]] = ((float)nDeg * Patches[OtherPatch].ControlNet.Coordinates[Patches[OtherPatch].CommonEdge[_ActivePoint]] - equation) / nDeg;
+                        Patches[OtherPatch].ControlNet.Coordinates[Patches[OtherPatch].ParallelEdge[_ActivePoint]] = (nDeg * Patches[OtherPatch].ControlNet.Coordinates[Patches[OtherPatch].CommonEdge[_ActivePoint]] - equation) / nDeg;
                     }
                     else if (Patches[_ActivePatch].TypeOfPatch == type.TENSOR && _ActivePoint <= 2*nDeg+1)
                     {
@@ -199,7 +199,7 @@ namespace TensorVSTrianglePatches
                             Vector3 temp = Patches[_ActivePatch].ControlNet.Coordinates[Patches[_ActivePatch].ParallelEdge[0]];
                             Vector3 temp2 = (Patches[_ActivePatch].ControlNet.Coordinates[Patches[_ActivePatch].CommonEdge[0]] - temp) * nDeg;
 
-                            Patches[OtherPatch].ControlNet.Coordinates[Patches[OtherPatch].ParallelEdge[0]] = ((float)(nDeg + 1) * Patches[OtherPatch].ControlNet.Coordinates[Patches[OtherPatch].CommonEdge[0]] + temp2) / (nDeg + 1);
+                            Patches[OtherPatch].ControlNet.Coordinates[Patches[OtherPatch].ParallelEdge[0]] = ((nDeg + 1) * Patches[OtherPatch].ControlNet.Coordinates[Patches[OtherPatch].CommonEdge[0]] + temp2) / (nDeg + 1);
 
                             _ActivePatch = (_ActivePatch + 1) % 2;
                             // The recursion ends because the swapped call goes through the first
@@ -214,7 +214,7 @@ namespace TensorVSTrianglePatches
                             Vector3 temp = Patches[_ActivePatch].ControlNet.Coordinates[Patches[_ActivePatch].ParallelEdge.Last()];
                             Vector3 temp2 = (Patches[_ActivePatch].ControlNet.Coordinates[Patches[_ActivePatch].CommonEdge.Last()] - temp) * nDeg;
 
-                            Patches[OtherPatch].ControlNet.Coordinates[Patches[OtherPatch].ParallelEdge.Last()] = ((float)(nDeg + 1) * Patches[OtherPatch].ControlNet.Coordinates[Patches[OtherPatch].CommonEdge.Last()] + temp2) / (nDeg + 1);
+                            Patches[OtherPatch].ControlNet.Coordinates[Patches[OtherPatch].ParallelEdge.Last()] = ((nDeg + 1) * Patches[OtherPatch].ControlNet.Coordinates[Patches[OtherPatch].CommonEdge.Last()] + temp2) / (nDeg + 1);
 
                             _ActivePatch = (_ActivePatch + 1) % 2;
                             // The recursive call is made with the last index of the tensor row,
@@ -236,7 +236,7 @@ namespace TensorVSTrianglePatches
 
                             Vector3 temp2 = (Patches[_ActivePatch].ControlNet.Coordinates[Patches[_ActivePatch].CommonEdge[j]] - temp) * nDeg;
 
-                            Vector3 newPoint = ((float)(nDeg + 1) * Patches[OtherPatch].ControlNet.Coordinates[Patches[OtherPatch].CommonEdge[j]] + temp2) / (nDeg + 1);
+                            Vector3 newPoint = ((nDeg + 1) * Patches[OtherPatch].ControlNet.Coordinates[Patches[OtherPatch].CommonEdge[j]] + temp2) / (nDeg + 1);
 
                             Vector3 equation = ((float)nDeg - j) / nDeg * Patches[OtherPatch].ControlNet.Coordinates[Patches[OtherPatch].ParallelEdge[j]] + (float)j / nDeg * Patches[OtherPatch].ControlNet.Coordinates[Patches[OtherPatch].ParallelEdge[j-1]];
 

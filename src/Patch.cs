@@ -125,11 +125,11 @@ namespace TensorVSTrianglePatches
                 // zero. Degree 2 gives rows of 3 and 2 points, plus 1 for the apex.
                 for (int div = deg; div > 0; div--)
                 {
-                    Vector3 u1 = (float)div / (float)deg * P1 + (float)(deg - div) / (float)deg * P3;
-                    Vector3 u2 = (float)div / (float)deg * P2 + (float)(deg - div) / (float)deg * P3;
+                    Vector3 u1 = (float)div / deg * P1 + (float)(deg - div) / deg * P3;
+                    Vector3 u2 = (float)div / deg * P2 + (float)(deg - div) / deg * P3;
                     for (int j = 0; j <= div; j++)
                     {
-                        SampledCoordinates.Add((float)(div - j) / (float)div * u1 + (float)j / (float)div * u2);
+                        SampledCoordinates.Add((float)(div - j) / div * u1 + (float)j / div * u2);
                     }
                 }
                 SampledCoordinates.Add(P3);
@@ -208,7 +208,7 @@ namespace TensorVSTrianglePatches
                 {
                     for (int mUIndex = 0; mUIndex <= NumberOfSamples; mUIndex++)
                     {
-                        Vector3 NewPoint = BilinearCasteljau((float)mUIndex / (float)NumberOfSamples, (float)eVIndex / (float)NumberOfSamples, Degree, Degree, ControlNet.Coordinates);
+                        Vector3 NewPoint = BilinearCasteljau((float)mUIndex / NumberOfSamples, (float)eVIndex / NumberOfSamples, Degree, Degree, ControlNet.Coordinates);
                         Sampling.Coordinates.Add(NewPoint);
                     }
                 }
@@ -222,7 +222,7 @@ namespace TensorVSTrianglePatches
                         // The barycentric weights (1-u-v, u, v) always sum to 1 because mUIndex
                         // never exceeds NumberOfSamples - mVIndex. The index list is regenerated
                         // each call and only the position (Item1) is kept.
-                        Tuple<Vector3, Vector3> res = deCasteljau(ControlNet.Coordinates, GetIndices(TypeOfPatch, Degree, Degree, false), 0, Degree, (float)(NumberOfSamples - mUIndex - mVIndex) / (float)NumberOfSamples, (float)mUIndex / (float)NumberOfSamples, (float)mVIndex / (float)NumberOfSamples);
+                        Tuple<Vector3, Vector3> res = deCasteljau(ControlNet.Coordinates, GetIndices(TypeOfPatch, Degree, Degree, false), 0, Degree, (float)(NumberOfSamples - mUIndex - mVIndex) / NumberOfSamples, (float)mUIndex / NumberOfSamples, (float)mVIndex / NumberOfSamples);
                         Sampling.Coordinates.Add(res.Item1);
                     }
                 }
@@ -281,10 +281,10 @@ namespace TensorVSTrianglePatches
 
             for (int i = 0; i <= n; i++)
             {
-                r = (float)i / (float)n;
+                r = (float)i / n;
                 for (int j = 0; j <= (n - i); j++)
                 {
-                    t = (float)j / (float)n;
+                    t = (float)j / n;
                     s = 1.0f - t - r;
                     tuples.Add(new Vector3(s, t, r));
                 }
