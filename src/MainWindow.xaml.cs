@@ -546,9 +546,9 @@ namespace TensorVSTrianglePatches
 
             // Initial orbit angles are in radians and Dist is in world units. These values match
             // the camera that the X and Y key views restore from.
-            Phi = 0.6000000238418579;
-            Theta = 0.6000000238418579;
-            Dist = 3.799999952316284;
+            Phi = 0.6f;
+            Theta = 0.6f;
+            Dist = 3.8f;
         }
 
         private void GLControl_MouseDown(object sender, System.Windows.Forms.MouseEventArgs e)
