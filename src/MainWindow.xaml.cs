@@ -66,11 +66,11 @@ namespace TensorVSTrianglePatches
         {
             Patches.Clear();
             nDeg = Convert.ToInt32(Mbox.Text);
-            float[] redColor = { 0.2f, 0.6f, 0.7f };
-            Patches.Add(new Patch(Left, nDeg, nSamples, redColor,placement.LEFT));
+            float[] blueColor = { 0.2f, 0.6f, 0.7f };
+            Patches.Add(new Patch(Left, nDeg, nSamples, blueColor,placement.LEFT));
 
-            float[] greyColor = { 0.8f, 0.3f, 0.3f };
-            Patches.Add(new Patch(Right, nDeg, nSamples, greyColor,placement.RIGHT));
+            float[] redColor = { 0.8f, 0.3f, 0.3f };
+            Patches.Add(new Patch(Right, nDeg, nSamples, redColor,placement.RIGHT));
         }
 
         public void CheckCompatibility(int _ActivePoint, int _ActivePatch)
@@ -170,7 +170,7 @@ namespace TensorVSTrianglePatches
                         // In between it is the blend ((n-k)/n)·P[k] + (k/n)·P[k-1], which is the
                         // parallel row degree-elevated from n-1 to n. For n = 3 and k = 1, the
                         // blend is 2/3·P[1] + 1/3·P[0].
-                        Vector3 equation = (_ActivePoint == 0 ? Patches[_ActivePatch].ControlNet.Coordinates[Patches[_ActivePatch].ParallelEdge[0]]
+                        Vector3 derivative = (_ActivePoint == 0 ? Patches[_ActivePatch].ControlNet.Coordinates[Patches[_ActivePatch].ParallelEdge[0]]
                             : _ActivePoint == nDeg ? Patches[_ActivePatch].ControlNet.Coordinates[Patches[_ActivePatch].ParallelEdge.Last()]
                             : ((float)nDeg - _ActivePoint) / nDeg * Patches[_ActivePatch].ControlNet.Coordinates[Patches[_ActivePatch].ParallelEdge[_ActivePoint]] + (float)_ActivePoint / nDeg * Patches[_ActivePatch].ControlNet.Coordinates[Patches[_ActivePatch].ParallelEdge[_ActivePoint - 1]])
                             - Patches[_ActivePatch].ControlNet.Coordinates[Patches[_ActivePatch].CommonEdge[_ActivePoint]];
@@ -180,12 +180,12 @@ namespace TensorVSTrianglePatches
                         // degree-(nDeg+1) triangle. Dividing by nDeg below turns it into a tensor
                         // row offset of degree nDeg. The two factors are kept separate so the
                         // derivative magnitudes of the two patch types agree.
-                        equation *= (nDeg + 1);
+                        derivative *= (nDeg + 1);
 
                         // Sets the tensor patch's neighbour so that its derivative across the edge
                         // is the negative of the triangle's. For an interior edge index k:
                         // tensorRow[k] = edge[k] - (nDeg+1)/nDeg · (triangleBlend - edge[k]).
-                        Patches[OtherPatch].ControlNet.Coordinates[Patches[OtherPatch].ParallelEdge[_ActivePoint]] = (nDeg * Patches[OtherPatch].ControlNet.Coordinates[Patches[OtherPatch].CommonEdge[_ActivePoint]] - equation) / nDeg;
+                        Patches[OtherPatch].ControlNet.Coordinates[Patches[OtherPatch].ParallelEdge[_ActivePoint]] = (nDeg * Patches[OtherPatch].ControlNet.Coordinates[Patches[OtherPatch].CommonEdge[_ActivePoint]] - derivative) / nDeg;
                     }
                     else if (Patches[_ActivePatch].TypeOfPatch == type.TENSOR && _ActivePoint <= 2*nDeg+1)
                     {
@@ -196,25 +196,22 @@ namespace TensorVSTrianglePatches
                         // with the triangle.
                         if (_ActivePoint == nDeg+1)
                         {
-                            Vector3 temp = Patches[_ActivePatch].ControlNet.Coordinates[Patches[_ActivePatch].ParallelEdge[0]];
-                            Vector3 temp2 = (Patches[_ActivePatch].ControlNet.Coordinates[Patches[_ActivePatch].CommonEdge[0]] - temp) * nDeg;
+                            Vector3 rowPoint = Patches[_ActivePatch].ControlNet.Coordinates[Patches[_ActivePatch].ParallelEdge[0]];
+                            Vector3 derivative = (Patches[_ActivePatch].ControlNet.Coordinates[Patches[_ActivePatch].CommonEdge[0]] - rowPoint) * nDeg;
 
-                            Patches[OtherPatch].ControlNet.Coordinates[Patches[OtherPatch].ParallelEdge[0]] = ((nDeg + 1) * Patches[OtherPatch].ControlNet.Coordinates[Patches[OtherPatch].CommonEdge[0]] + temp2) / (nDeg + 1);
+                            Patches[OtherPatch].ControlNet.Coordinates[Patches[OtherPatch].ParallelEdge[0]] = ((nDeg + 1) * Patches[OtherPatch].ControlNet.Coordinates[Patches[OtherPatch].CommonEdge[0]] + derivative) / (nDeg + 1);
 
                             _ActivePatch = (_ActivePatch + 1) % 2;
-                            // The recursion ends because the swapped call goes through the first
-                            // branch, where _ActivePoint is not above nDeg... only when the
-                            // argument is an edge index. Here _ActivePoint is still nDeg+1, so the
-                            // swapped call reaches the triangle branch instead, which does not
-                            // recurse.
+                            // _ActivePoint is still nDeg+1, so the swapped call reaches the
+                            // triangle-row branch, which does not recurse.
                             CheckCompatibility(_ActivePoint, _ActivePatch);
                         }
                         else if (_ActivePoint == 2 * nDeg + 1)
                         {
-                            Vector3 temp = Patches[_ActivePatch].ControlNet.Coordinates[Patches[_ActivePatch].ParallelEdge.Last()];
-                            Vector3 temp2 = (Patches[_ActivePatch].ControlNet.Coordinates[Patches[_ActivePatch].CommonEdge.Last()] - temp) * nDeg;
+                            Vector3 rowPoint = Patches[_ActivePatch].ControlNet.Coordinates[Patches[_ActivePatch].ParallelEdge.Last()];
+                            Vector3 derivative = (Patches[_ActivePatch].ControlNet.Coordinates[Patches[_ActivePatch].CommonEdge.Last()] - rowPoint) * nDeg;
 
-                            Patches[OtherPatch].ControlNet.Coordinates[Patches[OtherPatch].ParallelEdge.Last()] = ((nDeg + 1) * Patches[OtherPatch].ControlNet.Coordinates[Patches[OtherPatch].CommonEdge.Last()] + temp2) / (nDeg + 1);
+                            Patches[OtherPatch].ControlNet.Coordinates[Patches[OtherPatch].ParallelEdge.Last()] = ((nDeg + 1) * Patches[OtherPatch].ControlNet.Coordinates[Patches[OtherPatch].CommonEdge.Last()] + derivative) / (nDeg + 1);
 
                             _ActivePatch = (_ActivePatch + 1) % 2;
                             // The recursive call is made with the last index of the tensor row,
@@ -232,21 +229,21 @@ namespace TensorVSTrianglePatches
                             // newPoint. This uses the ActivePoint field, not the _ActivePoint
                             // parameter.
                             int j = ActivePoint % (nDeg + 1);
-                            Vector3 temp = Patches[_ActivePatch].ControlNet.Coordinates[Patches[_ActivePatch].ParallelEdge[j]];
+                            Vector3 rowPoint = Patches[_ActivePatch].ControlNet.Coordinates[Patches[_ActivePatch].ParallelEdge[j]];
 
-                            Vector3 temp2 = (Patches[_ActivePatch].ControlNet.Coordinates[Patches[_ActivePatch].CommonEdge[j]] - temp) * nDeg;
+                            Vector3 derivative = (Patches[_ActivePatch].ControlNet.Coordinates[Patches[_ActivePatch].CommonEdge[j]] - rowPoint) * nDeg;
 
-                            Vector3 newPoint = ((nDeg + 1) * Patches[OtherPatch].ControlNet.Coordinates[Patches[OtherPatch].CommonEdge[j]] + temp2) / (nDeg + 1);
+                            Vector3 newPoint = ((nDeg + 1) * Patches[OtherPatch].ControlNet.Coordinates[Patches[OtherPatch].CommonEdge[j]] + derivative) / (nDeg + 1);
 
-                            Vector3 equation = ((float)nDeg - j) / nDeg * Patches[OtherPatch].ControlNet.Coordinates[Patches[OtherPatch].ParallelEdge[j]] + (float)j / nDeg * Patches[OtherPatch].ControlNet.Coordinates[Patches[OtherPatch].ParallelEdge[j-1]];
+                            Vector3 blend = ((float)nDeg - j) / nDeg * Patches[OtherPatch].ControlNet.Coordinates[Patches[OtherPatch].ParallelEdge[j]] + (float)j / nDeg * Patches[OtherPatch].ControlNet.Coordinates[Patches[OtherPatch].ParallelEdge[j-1]];
 
-                            // MoveFactor is the gap between the required and the current blended
+                            // shift is the gap between the required and the current blended
                             // point. Adding it to both P[j] and P[j-1] closes the gap exactly
                             // because their weights sum to 1.
-                            Vector3 MoveFactor = newPoint - equation;
+                            Vector3 shift = newPoint - blend;
 
-                            Patches[OtherPatch].ControlNet.Coordinates[Patches[OtherPatch].ParallelEdge[j]] += MoveFactor;
-                            Patches[OtherPatch].ControlNet.Coordinates[Patches[OtherPatch].ParallelEdge[j-1]] += MoveFactor;
+                            Patches[OtherPatch].ControlNet.Coordinates[Patches[OtherPatch].ParallelEdge[j]] += shift;
+                            Patches[OtherPatch].ControlNet.Coordinates[Patches[OtherPatch].ParallelEdge[j-1]] += shift;
 
 
                             _ActivePatch = (_ActivePatch + 1) % 2;
@@ -284,16 +281,16 @@ namespace TensorVSTrianglePatches
                             line.Add((nDeg - j) / (float)nDeg * Patches[_ActivePatch].ControlNet.Coordinates[Patches[_ActivePatch].ParallelEdge[j]] + j / (float)nDeg * Patches[_ActivePatch].ControlNet.Coordinates[Patches[_ActivePatch].ParallelEdge[j-1]]);
                             line.Add((nDeg - (j+1)) / (float)nDeg * Patches[_ActivePatch].ControlNet.Coordinates[Patches[_ActivePatch].ParallelEdge[j+1]] + (j+1) / (float)nDeg * Patches[_ActivePatch].ControlNet.Coordinates[Patches[_ActivePatch].ParallelEdge[j]]);
                         }
-                        List<Vector3> midbeat = new List<Vector3>();
+                        List<Vector3> derivatives = new List<Vector3>();
                         for (int i = 0; i < line.Count; i++)
                         {
-                            // midbeat[i] is the triangle's scaled cross derivative at edge index
+                            // derivatives[i] is the triangle's scaled cross derivative at edge index
                             // k+i, where k = _ActivePoint % (nDeg + 1). The tensor row point is
-                            // set to edge - midbeat/nDeg, matching the derivative as in the
+                            // set to edge - derivatives[i]/nDeg, matching the derivative as in the
                             // edge-point branch.
-                            midbeat.Add((nDeg + 1) * (line[i] - Patches[_ActivePatch].ControlNet.Coordinates[Patches[_ActivePatch].CommonEdge[_ActivePoint % (nDeg + 1) + i]]));
+                            derivatives.Add((nDeg + 1) * (line[i] - Patches[_ActivePatch].ControlNet.Coordinates[Patches[_ActivePatch].CommonEdge[_ActivePoint % (nDeg + 1) + i]]));
 
-                            Patches[OtherPatch].ControlNet.Coordinates[Patches[OtherPatch].ParallelEdge[_ActivePoint % (nDeg + 1) + i]] = (nDeg * Patches[OtherPatch].ControlNet.Coordinates[Patches[OtherPatch].CommonEdge[_ActivePoint % (nDeg + 1) + i]] - midbeat[i]) / nDeg;
+                            Patches[OtherPatch].ControlNet.Coordinates[Patches[OtherPatch].ParallelEdge[_ActivePoint % (nDeg + 1) + i]] = (nDeg * Patches[OtherPatch].ControlNet.Coordinates[Patches[OtherPatch].CommonEdge[_ActivePoint % (nDeg + 1) + i]] - derivatives[i]) / nDeg;
 
                         }
                         
@@ -584,7 +581,7 @@ namespace TensorVSTrianglePatches
                 //instesection
 
                 //distance between two vectors
-                double equation = Math.Sqrt(Vector3.Dot(rayP0 - rayP1, rayP0 - rayP1));
+                double rayLength = Math.Sqrt(Vector3.Dot(rayP0 - rayP1, rayP0 - rayP1));
 
                 for (int j = 0; j < Patches.Count; j++)
                 {
@@ -594,7 +591,7 @@ namespace TensorVSTrianglePatches
 
                         double first = Math.Sqrt(Vector3.Dot(Patches[j].ControlNet.Coordinates[i] - rayP0, Patches[j].ControlNet.Coordinates[i] - rayP0));
                         double second = Math.Sqrt(Vector3.Dot(Patches[j].ControlNet.Coordinates[i] - rayP1, Patches[j].ControlNet.Coordinates[i] - rayP1));
-                        if ((first + second > equation - 0.001) && (first + second < equation + 0.001))
+                        if ((first + second > rayLength - 0.001) && (first + second < rayLength + 0.001))
                         {
                             ActivePoint = i;
                             ActivePatch = j;
